@@ -1,11 +1,11 @@
-using fr.ixvitor.evremex.model;
+using fr_ixvitor_evremex_model;
 using vellafen;
 using evremex_csharp_driver_rest;
-using evremex_csharp_driver_rest.listeners;
-using evremex_csharp_driver_rest.listeners.models;
+using evremex_csharp_driver_rest_listeners;
+using evremex_csharp_driver_rest_listeners_models;
 using evremex_csharp_driver_rest_app;
 using evremex_csharp_utils;
-using evremex_csharp_utils.websocket;
+using evremex_csharp_utils_websocket;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -209,18 +209,18 @@ namespace elvenex
         }
 
         /// <summary>
-        /// Reports true while no progression has been received yet, or while the status is RUNNING
+        /// Reports true while no progression has been received yet, or while the status is INSTANCEEXECUTING
         /// or PENDING.
         /// </summary>
         private bool processIsRunning(MyMonitoringExchangeWSockFunction myMonitoringWSockFunction)
         {
-            // A progression whose current step equals its total steps is marked ENDED in place, so
-            // the next check for this event also sees ENDED.
+            // A progression whose current step equals its total steps is marked INSTANCETERMINATED in place, so
+            // the next check for this event also sees INSTANCETERMINATED.
             if (myMonitoringWSockFunction.getCurrentProcessProgression() != null && myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.currentStep == myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.totalSteps)
             {
-                myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus = ProcessStatusType.ENDED;
+                myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus = ProcessStatusType.INSTANCETERMINATED;
             }
-            if (myMonitoringWSockFunction.getCurrentProcessProgression() == null || myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.RUNNING
+            if (myMonitoringWSockFunction.getCurrentProcessProgression() == null || myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.INSTANCEEXECUTING
                     || myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.PENDING)
             {
                 return true;

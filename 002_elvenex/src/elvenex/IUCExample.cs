@@ -1,4 +1,4 @@
-using fr.ixvitor.evremex.model;
+using fr_ixvitor_evremex_model;
 using vellafen;
 using evremex_csharp_driver_rest;
 using evremex_csharp_utils;

@@ -89,7 +89,7 @@ namespace elvenex
                 this.currentProcessProgression = mpipe;
                 if (mpipe.monitoringInstanceProgression.lastExchange != null && mpipe.monitoringInstanceProgression.lastExchange.exchange != null)
                 {
-                    if (mpipe.monitoringInstanceProgression.lastExchange.exchange.pattern == PatternType.InOut)
+                    if (mpipe.monitoringInstanceProgression.lastExchange.exchange.pattern == PatternType.IN_OUT)
                     {
                         // When both the request and the reply carry a human task, the reply's
                         // values overwrite the request's, so the printed name and statuses come
@@ -201,9 +201,9 @@ namespace elvenex
             //** EVREMEX FC CESSIM EVENT API usecase based code										                *******
             //**************************************************************************************************
             Console.WriteLine("\n\nEvent API:");
-            RealSensor[] sensors = await driver.eventDriver.findSensorsByProtocol(Protocol.http_JSON);
+            RealSensor[] sensors = await driver.eventDriver.findSensorsByProtocol(Protocol.JSON_Connector);
             await driver.eventDriver.startSensors(sensors);
-            // This requires a sensor named "Frame Sensor 1" among the HTTP/JSON sensors, because
+            // This requires a sensor named "Frame Sensor 1" among the JSON connector sensors, because
             // the result is used without a null check.
             RealSensor frameSensor1 = RealSensorHelper.findRealSensorByName("Frame Sensor 1", sensors);
             Console.WriteLine("\tSend smoke event to: " + frameSensor1.getName());
@@ -359,19 +359,19 @@ namespace elvenex
                 taskList = await adminUser.refreshTodoList();
                 Console.WriteLine("\tnumber of tasks: " + taskList.Count);
                 Console.WriteLine("\tprocessIsRunning: " + processIsRunning(myMonitoringWSockFunction));
-                // No more than nbTask tasks are marked Achieved. A task whose update throws is
+                // No more than nbTask tasks are marked COMPLETED. A task whose update throws is
                 // logged and not counted.
                 int nbTask = 1;
                 int i = 0;
                 foreach (var task in taskList)
                 {
-                    if (task.status != StatusType1.Achieved)
+                    if (task.status != StatusType1.COMPLETED)
                     {
                         try
                         {
                             // This call is not awaited, so only synchronous exceptions reach the
                             // catch. Failures after the first await are not caught here.
-                            adminUser.updateTask(task, StatusType1.Achieved);
+                            adminUser.updateTask(task, StatusType1.COMPLETED);
                             Console.WriteLine("update task: " + task.getTask().name);
                             Console.WriteLine(i + " >=  " + nbTask);
                             i++;
@@ -418,14 +418,14 @@ namespace elvenex
         }
         private bool processIsRunning(MyMonitoringExchangeWSockFunction myMonitoringWSockFunction)
         {
-            // When currentStep equals totalSteps, this writes Finished into the cached progression
+            // When currentStep equals totalSteps, this writes INSTANCETERMINATED into the cached progression
             // event, which changes what the next check reads.
             if (myMonitoringWSockFunction.getCurrentProcessProgression() != null && myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.currentStep == myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.totalSteps)
-                myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus = ProcessStatusType.Finished;
+                myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus = ProcessStatusType.INSTANCETERMINATED;
             // With no progression event received yet, the process counts as running.
             if (myMonitoringWSockFunction.getCurrentProcessProgression() == null ||
-              myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.Running ||
-              myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.Pending)
+              myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.INSTANCEEXECUTING ||
+              myMonitoringWSockFunction.getCurrentProcessProgression().monitoringInstanceProgression.processStatus == ProcessStatusType.PENDING)
                 return true;
 
             return false;

@@ -239,9 +239,9 @@ namespace elvenex
 
             context.startWSockUsecaseChannel();
             Console.WriteLine("\n\nEvent API:");
-            RealSensor[] sensors = await driver.eventDriver.findSensorsByProtocol(Protocol.WEBSOCKET);
+            RealSensor[] sensors = await driver.eventDriver.findSensorsByProtocol(Protocol.JSON_Connector);
             await driver.eventDriver.startSensors(sensors);
-            // The first WEBSOCKET sensor receives the smoke event. With no such sensor, sensors[0]
+            // The first JSON connector sensor receives the smoke event. With no such sensor, sensors[0]
             // throws after startSensors has already run.
             RealSensor remoteSensor = sensors[0];
 

@@ -9,7 +9,7 @@ using evremex_csharp_utils;
 using Newtonsoft.Json.Linq;
 using evremex_csharp_model;
 
-namespace obtaza
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Client for the use case catalogue and project loading on the rioda server; loaded projects

@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace obtaza
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Client for the to-do list connector on the rioxo server.

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 
-namespace obtaza
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Client for sensor discovery and control and for sending events to JSON connector sensors.

@@ -1,10 +1,10 @@
-using gind_csharp_utils;
+using evremex_csharp_utils;
 using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     public class HTTPClientUtil
     {

@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using gind_csharp_driver_rest_app;
-using gind_csharp_utils;
+using evremex_csharp_driver_rest_app;
+using evremex_csharp_utils;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Facade that builds one client per service and shares the same user across all of them; the

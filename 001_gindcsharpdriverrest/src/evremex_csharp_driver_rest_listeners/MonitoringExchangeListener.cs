@@ -1,13 +1,13 @@
-using fr_ixvitor_gind_model;
-using gind_csharp_model;
-using gind_csharp_utils;
+using fr_ixvitor_evremex_model;
+using evremex_csharp_model;
+using evremex_csharp_utils;
 using System;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
 
-namespace gind_csharp_driver_rest_listeners{
+namespace evremex_csharp_driver_rest_listeners{
 	/// <summary>
 	/// Receives SOAP notification posts on a local HttpListener; subclasses handle each decoded
 	/// progression event.

@@ -1,4 +1,4 @@
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     public class RealSensorHelper
     {

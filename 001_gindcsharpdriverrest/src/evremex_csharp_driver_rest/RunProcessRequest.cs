@@ -1,6 +1,6 @@
-using fr_ixvitor_gind_model;
+using fr_ixvitor_evremex_model;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Payload for a process run request; withoutThread is carried in the header context.

@@ -1,7 +1,7 @@
-using fr_ixvitor_gind_model;
-using gind_csharp_driver_rest;
+using fr_ixvitor_evremex_model;
+using evremex_csharp_driver_rest;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Metadata-only detection strategy; the class name refers to a server-side implementation.

@@ -1,6 +1,6 @@
-using fr_ixvitor_gind_model;
-using gind_csharp_model;
-using gind_csharp_utils;
+using fr_ixvitor_evremex_model;
+using evremex_csharp_model;
+using evremex_csharp_utils;
 using Newtonsoft.Json.Linq;
 using NLog;
 using System;
@@ -11,7 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// The HttpClient is static and shared by every instance, so headers set per call apply to all

@@ -1,8 +1,8 @@
-using fr_ixvitor_gind_model;
-using gind_csharp_utils;
+using fr_ixvitor_evremex_model;
+using evremex_csharp_utils;
 using System;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     public class RealSensor
     {
@@ -15,7 +15,7 @@ namespace gind_csharp_driver_rest
         /// A null sensorModel is replaced with an empty one, so getSensorModel never returns null
         /// unless setSensorModel later passes null.
         /// </summary>
-        public RealSensor(node node, sensorModel sensorModel)
+        public RealSensor(node node, sensorModel sensorModel = null)
         {
             this.node = node;
             this.sensorModel = sensorModel;

@@ -1,10 +1,10 @@
-using fr_ixvitor_gind_model;
-using gind_csharp_driver_rest;
-using gind_csharp_model;
-using gind_csharp_utils;
+using fr_ixvitor_evremex_model;
+using evremex_csharp_driver_rest;
+using evremex_csharp_model;
+using evremex_csharp_utils;
 using Newtonsoft.Json.Linq;
 
-namespace gind_csharp_driver_rest
+namespace evremex_csharp_driver_rest
 {
     public class SatisfactionStrategy : ProcessStrategy
     {

@@ -8,7 +8,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace obtaza
+namespace evremex_csharp_driver_rest
 {
     /// <summary>
     /// Client that runs a detection strategy on the current use case context.
