@@ -4,7 +4,10 @@ namespace fr_ixvitor_evremex_model
 {
     public enum Protocol { UNDEFINED, JSON_Connector }
 
-    public enum StatusType { started, stopped }
+    /// <summary>
+    /// stopped first, so that the empty model of a sensor never started reads as not started.
+    /// </summary>
+    public enum StatusType { stopped, started }
 
     public enum SensorType { Body_sensor, Presence_sensor, Smoke_sensor }
 
