@@ -153,7 +153,7 @@ namespace PlatformStandIn
                     context.Response.StatusCode = 400;
                     return;
                 }
-                string key = kind == "usecase" ? context.Request.Query["knowledgeSpaceName"] : kind == "user" ? context.Request.Query["userId"] : context.Request.Query["processInstanceId"];
+                string key = kind == "usecase" ? context.Request.Query["collaborationName"] + "|" + context.Request.Query["knowledgeSpaceName"] : kind == "user" ? context.Request.Query["userId"] : context.Request.Query["processInstanceId"];
                 Socket socket = new Socket { Kind = kind, Key = key, WebSocket = await context.WebSockets.AcceptWebSocketAsync() };
                 lock (gate)
                     sockets.Add(socket);
@@ -260,7 +260,7 @@ namespace PlatformStandIn
                         else
                         {
                             current.Nodes.Add(node);
-                            Notify("usecase", current.Name, "addNodeEvent", new JObject { ["addNodeEvent"] = new JObject { ["node"] = node } });
+                            Notify("usecase", current.Collaboration + "|" + current.Name, "addNodeEvent", new JObject { ["addNodeEvent"] = new JObject { ["node"] = node } });
                         }
                     }
                     foreach (JObject edge in model["edge"] ?? new JArray())
@@ -300,7 +300,7 @@ namespace PlatformStandIn
                     return 404;
                 current.Nodes.Remove(node);
                 current.Edges.RemoveAll(e => (string)e["source"] == id || (string)e["target"] == id);
-                Notify("usecase", current.Name, "removeNodeEvent", new JObject { ["removeNodeEvent"] = new JObject { ["node"] = node } });
+                Notify("usecase", current.Collaboration + "|" + current.Name, "removeNodeEvent", new JObject { ["removeNodeEvent"] = new JObject { ["node"] = node } });
                 return node;
             });
 
