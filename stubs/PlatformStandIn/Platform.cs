@@ -74,10 +74,16 @@ namespace PlatformStandIn
             return string.Concat(name.Select(c => char.IsLetterOrDigit(c) ? c : '_'));
         }
 
-        private static string Property(JObject item, string name)
+        internal static string Property(JObject item, string name)
         {
             JToken found = (item["property"] as JArray)?.FirstOrDefault(p => (string)p["name"] == name);
             return found == null ? null : (string)found["value"];
+        }
+
+        private static string Envelope(params XElement[] body)
+        {
+            XNamespace soap = SOAP;
+            return new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soapenv", SOAP), new XElement(soap + "Body", body)).ToString(SaveOptions.DisableFormatting);
         }
 
         private static JObject Prop(string name, string value)
@@ -452,7 +458,6 @@ namespace PlatformStandIn
             instance.Step++;
             if (instance.Step >= instance.Total)
                 instance.Status = "INSTANCETERMINATED";
-            XNamespace soap = SOAP;
             XNamespace collab = COLLAB.Trim('{', '}');
             XElement task = new XElement("node",
                 new XElement("id", (string)todo.Node["id"]),
@@ -463,25 +468,25 @@ namespace PlatformStandIn
             JObject exchange = new JObject
             {
                 ["pattern"] = "IN_OUT",
-                ["in"] = new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soapenv", SOAP), new XElement(soap + "Body", task)).ToString(SaveOptions.DisableFormatting),
-                ["Item"] = new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soapenv", SOAP), new XElement(soap + "Body")).ToString(SaveOptions.DisableFormatting)
+                ["in"] = Envelope(task),
+                ["Item"] = Envelope()
             };
             instance.Exchanges.Add(exchange);
             JObject progression = new JObject { ["currentStep"] = instance.Step, ["totalSteps"] = instance.Total, ["processStatus"] = instance.Status, ["lastExchange"] = new JObject { ["exchange"] = exchange } };
             Notify("exchanges", instance.Id, "monitoringProcessInstanceProgressionEvent", new JObject { ["monitoringProcessInstanceProgressionEvent"] = progression });
             if (!string.IsNullOrEmpty(instance.Callback))
             {
-                XElement notify = new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soapenv", SOAP), new XElement(soap + "Body",
+                string notify = Envelope(
                     new XElement("Notify", new XElement("NotificationMessage", new XElement("Message", new XElement("monitoringProcessInstanceProgressionEvent",
                         new XElement("monitoringInstanceProgression",
                             new XElement("currentStep", instance.Step), new XElement("totalSteps", instance.Total), new XElement("processStatus", instance.Status),
-                            new XElement("lastExchange", new XElement("exchange", new XElement("pattern", "IN_OUT"), new XElement("in", (string)exchange["in"]), new XElement("Item", (string)exchange["Item"]))))))))));
+                            new XElement("lastExchange", new XElement("exchange", new XElement("pattern", "IN_OUT"), new XElement("in", (string)exchange["in"]), new XElement("Item", (string)exchange["Item"])))))))));
                 string callback = instance.Callback;
                 outbox.Add(async () =>
                 {
                     try
                     {
-                        await callbackClient.PostAsync(callback, new StringContent(notify.ToString(SaveOptions.DisableFormatting), Encoding.UTF8, "text/xml"));
+                        await callbackClient.PostAsync(callback, new StringContent(notify, Encoding.UTF8, "text/xml"));
                     }
                     catch (Exception ex)
                     {

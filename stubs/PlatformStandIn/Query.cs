@@ -25,10 +25,7 @@ namespace PlatformStandIn
 
         private static string Field(JObject item, string name)
         {
-            if (item[name] != null)
-                return (string)item[name];
-            JToken found = (item["property"] as JArray)?.FirstOrDefault(p => (string)p["name"] == name);
-            return found == null ? null : (string)found["value"];
+            return item[name] != null ? (string)item[name] : Platform.Property(item, name);
         }
 
         private static bool HasLabels(JObject node, IEnumerable<string> labels)

@@ -48,10 +48,7 @@ namespace evremex_csharp_utils
     {
         public static string GetLocalIPAddress()
         {
-            IPAddress address = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-            if (address == null)
-                throw new Exception("No IPv4 address found for this host !!!");
-            return address.ToString();
+            return Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(a => a.AddressFamily == AddressFamily.InterNetwork).ToString();
         }
     }
 
