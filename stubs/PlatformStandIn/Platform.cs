@@ -53,6 +53,7 @@ namespace PlatformStandIn
         }
 
         private readonly object gate = new object();
+        private readonly SemaphoreSlim ordered = new SemaphoreSlim(1);
         private readonly JObject seed;
         private readonly Dictionary<string, Project> projects = new Dictionary<string, Project>();
         private Project current;
@@ -93,7 +94,8 @@ namespace PlatformStandIn
 
         /// <summary>
         /// Registers an answer: the handler runs under the state lock and returns the JSON body,
-        /// or a status code; websocket messages and callbacks it queued go out after it.
+        /// or a status code; websocket messages and callbacks it queued go out after it, before
+        /// the next request's handler runs, so each channel gets them in the order the state changed.
         /// </summary>
         private void Route(IEndpointRouteBuilder app, string method, string pattern, Func<HttpContext, JToken, object> handler)
         {
@@ -102,14 +104,22 @@ namespace PlatformStandIn
                 string text = await new StreamReader(context.Request.Body).ReadToEndAsync();
                 object result;
                 List<Func<Task>> queued;
-                lock (gate)
+                await ordered.WaitAsync();
+                try
                 {
-                    result = handler(context, text.Trim().Length > 0 ? JToken.Parse(text) : null);
-                    queued = outbox;
-                    outbox = new List<Func<Task>>();
+                    lock (gate)
+                    {
+                        result = handler(context, text.Trim().Length > 0 ? JToken.Parse(text) : null);
+                        queued = outbox;
+                        outbox = new List<Func<Task>>();
+                    }
+                    foreach (Func<Task> send in queued)
+                        await send();
                 }
-                foreach (Func<Task> send in queued)
-                    await send();
+                finally
+                {
+                    ordered.Release();
+                }
                 if (result is int status)
                 {
                     context.Response.StatusCode = status;
