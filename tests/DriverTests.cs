@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,12 +10,15 @@ using evremex_csharp_driver_rest_app;
 using evremex_csharp_driver_rest_listeners;
 using evremex_csharp_driver_rest_listeners_models;
 using evremex_csharp_utils;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace tests
 {
     /// <summary>
-    /// The library calls that no scenario makes, against the stand-in.
+    /// The library calls that no scenario makes, against the stand-in, and the clients of several users
+    /// at once, against a server of the test's own.
     /// </summary>
     [Collection("stand-in")]
     public class DriverTests
@@ -99,6 +103,46 @@ namespace tests
 
             user.addUsecaseContext(new UsecaseContext("Simulated flooding", "Tests", "http://127.0.0.1", new node { property = new[] { new property { name = "mode", value = "Simulate" } } }, null));
             Assert.True(driver.eventDriver.isSimulation());
+        }
+
+        [Fact]
+        public async Task UsersAtOnceEachSendTheirOwnCredentialsAndAnEmptyCatalogueHasNoUsecase()
+        {
+            // Each user's clients have a base path of the user's login; the server notes every
+            // request whose credentials are another's.
+            int port = StandInFixture.FreePort();
+            ConcurrentBag<string> wrong = new ConcurrentBag<string>();
+            WebApplication server = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:" + port });
+            server.Run(async c =>
+            {
+                string login = c.Request.Path.Value.Split('/')[1];
+                if (c.Request.Headers.Authorization != "Basic " + new SystemUser(login, login, login).getToken())
+                    wrong.Add(c.Request.Path.Value);
+                await c.Response.WriteAsync(c.Request.Path.Value.EndsWith("applicationContext") ? "{\"usecases\":[]}" : c.Request.Path.Value.EndsWith("findNodesByTypesAndOrProperties") ? "[]" : "{}");
+            });
+            await server.StartAsync();
+            try
+            {
+                await Task.WhenAll(Enumerable.Range(0, 8).Select(n => "user" + n).Select(login => Task.Run(async () =>
+                {
+                    string address = "http://127.0.0.1:" + port + "/" + login;
+                    SystemUser loginUser = new SystemUser(login, login, login);
+                    TasksDriverClient tasks = new TasksDriverClient(address, loginUser);
+                    ModelsDriverClient models = new ModelsDriverClient(address, loginUser);
+                    MetaModelsDriverClient metaModels = new MetaModelsDriverClient(address, address, loginUser);
+                    for (int i = 0; i < 500; i++)
+                    {
+                        await tasks.getTodoList(new user { userId = login });
+                        await models.getNodesByTypesAndOrProperties(new[] { new XmlQualifiedName("Objective", COLLAB) });
+                        Assert.Null(await metaModels.findPredefinedUsecaseDefinitionByName("Aude Flooding"));
+                    }
+                })));
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+            Assert.Empty(wrong);
         }
 
         [Fact]

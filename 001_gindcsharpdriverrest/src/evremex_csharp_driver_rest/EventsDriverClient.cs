@@ -21,7 +21,7 @@ namespace evremex_csharp_driver_rest
         private ModelsDriverClient modelsClient = null;
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private static readonly HttpClient client = new HttpClient();
+        private readonly HttpClient client = new HttpClient();
 
         /// <summary>
         /// Constructor

@@ -9,7 +9,7 @@ namespace evremex_csharp_driver_rest
     public class HTTPClientUtil
     {
         /// <summary>
-        /// Mutates the shared client: infinite timeout, and Accept is reset each call so it never
+        /// Mutates the client of one user's instance: infinite timeout, and Accept is reset each call so it never
         /// accumulates duplicates.
         /// </summary>
         public static void setHTTPHeader(HttpClient client, SystemUser user) {

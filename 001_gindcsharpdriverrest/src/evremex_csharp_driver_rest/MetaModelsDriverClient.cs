@@ -19,10 +19,10 @@ namespace evremex_csharp_driver_rest
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         /// <summary>
-        /// One HttpClient is shared by every instance, and each call resets its headers from
-        /// this.user before sending, so the header step must stay before each request.
+        /// Each instance has its own HttpClient, so the headers that each call resets from this.user
+        /// are never another user's; the header step must stay before each request.
         /// </summary>
-        private static readonly HttpClient client = new HttpClient();
+        private readonly HttpClient client = new HttpClient();
         private string rioda_address = null;
         private string rioxo_address = null;
         private SystemUser user = null;
@@ -57,13 +57,13 @@ namespace evremex_csharp_driver_rest
             // The catalogue is fetched once and then served from the cache unless update is true.
             if (predefinedUsecaseDefinitions == null || update)
             {
-                HTTPClientUtil.setHTTPHeader(MetaModelsDriverClient.client, this.user);
+                HTTPClientUtil.setHTTPHeader(this.client, this.user);
 
                 try
                 {
                     string requestUrl = this.rioda_address + "/generic-application/context/applicationContext";
 
-                    HttpResponseMessage response = await MetaModelsDriverClient.client.GetAsync(requestUrl);
+                    HttpResponseMessage response = await this.client.GetAsync(requestUrl);
 
                     string responseStr = await response.Content.ReadAsStringAsync();
 
@@ -116,8 +116,8 @@ namespace evremex_csharp_driver_rest
             if (this.predefinedUsecaseDefinitions == null)
                 this.predefinedUsecaseDefinitions = await getPredefinedUsecaseDefinitions();
 
-            // This throws if the catalogue was empty, because the cache then stays null.
-            foreach (completeUsecaseDefinition ucDef in this.predefinedUsecaseDefinitions)
+            // An empty catalogue leaves the cache null, which finds no use case.
+            foreach (completeUsecaseDefinition ucDef in this.predefinedUsecaseDefinitions ?? new List<completeUsecaseDefinition>())
             {
                 if (ucDef.name == name)
                 {
@@ -153,7 +153,7 @@ namespace evremex_csharp_driver_rest
 
             if (reload || !await isAlreadyLoadedUsecase(ucDef, collaborationName))
             {
-                HTTPClientUtil.setHTTPHeader(MetaModelsDriverClient.client, this.user);
+                HTTPClientUtil.setHTTPHeader(this.client, this.user);
 
                 StringContent queryString = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -163,7 +163,7 @@ namespace evremex_csharp_driver_rest
                 {
                     // The collaboration name is appended to the query without encoding, so names
                     // with reserved URL characters change the request.
-                    HttpResponseMessage response = await MetaModelsDriverClient.client.PostAsync(this.rioda_address + "/r-ioga/projects/loadProjectFromUsecase?collaborationName="+collaborationName, queryString);
+                    HttpResponseMessage response = await this.client.PostAsync(this.rioda_address + "/r-ioga/projects/loadProjectFromUsecase?collaborationName="+collaborationName, queryString);
 
                     string responseStr = await response.Content.ReadAsStringAsync();
 
@@ -230,13 +230,13 @@ namespace evremex_csharp_driver_rest
         {
             node project = null;
 
-            HTTPClientUtil.setHTTPHeader(MetaModelsDriverClient.client, this.user);
+            HTTPClientUtil.setHTTPHeader(this.client, this.user);
 
             try
             {
                 string requestUrl = this.rioda_address + "/r-ioga/projects/getProjectByNameInCollaboration?projectName=" + knowledgeSpaceName + "&collaborationName=" + collaborationName;
 
-                HttpResponseMessage response = await MetaModelsDriverClient.client.GetAsync(requestUrl);
+                HttpResponseMessage response = await this.client.GetAsync(requestUrl);
 
                 // Checked before reading the body because a 204 carries no JSON to parse.
                 if (response.StatusCode == System.Net.HttpStatusCode.NoContent)
@@ -264,9 +264,9 @@ namespace evremex_csharp_driver_rest
         /// </summary>
         private async Task<effectiveDomain> getEffectiveDomain(node project, bool forceToRefresh = false)
         {
-            HTTPClientUtil.setHTTPHeader(MetaModelsDriverClient.client, this.user);
+            HTTPClientUtil.setHTTPHeader(this.client, this.user);
 
-            HttpResponseMessage response = await MetaModelsDriverClient.client.GetAsync(this.rioda_address + "/r-ioga/projects/findEffectiveDomainByProjectId?projectId=" + project.id + "&forceToRefresh=" + forceToRefresh);
+            HttpResponseMessage response = await this.client.GetAsync(this.rioda_address + "/r-ioga/projects/findEffectiveDomainByProjectId?projectId=" + project.id + "&forceToRefresh=" + forceToRefresh);
 
             string responseStr = await response.Content.ReadAsStringAsync();
 

@@ -14,14 +14,14 @@ using System.Xml;
 namespace evremex_csharp_driver_rest
 {
     /// <summary>
-    /// The HttpClient is static and shared by every instance, so headers set per call apply to all
-    /// requests in the process.
+    /// Each instance has its own HttpClient, so headers set per call apply to this user's requests
+    /// alone.
     /// </summary>
     public class ModelsDriverClient : IModels
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
         private string rioda_address;
-        private static readonly HttpClient client = new HttpClient();
+        private readonly HttpClient client = new HttpClient();
         private SystemUser user;
 
 

@@ -17,7 +17,7 @@ namespace evremex_csharp_driver_rest
         private string rioxo_address = null;
         private SystemUser user = null;
 
-        private static readonly HttpClient client = new HttpClient();
+        private readonly HttpClient client = new HttpClient();
 
         /// <summary>
         /// Constructor
