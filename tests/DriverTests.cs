@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml;
 using fr_ixvitor_evremex_model;
@@ -158,6 +160,9 @@ namespace tests
             listener.start();
             try
             {
+                // A post with no notification message in it is refused, and the listener goes on.
+                using (HttpClient http = new HttpClient())
+                    Assert.Equal(HttpStatusCode.BadRequest, (await http.PostAsync(listener.callbackAddress, new StringContent("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body /></soapenv:Envelope>"))).StatusCode);
                 string processInstanceId = await driver.processDriver.runASync(new RunProcessRequest { sampledProcess = new sampledProcess { id = process.id }, endpointAddress = deployed.endpointAddress, requestHeaderContext = new RequestHeaderContext() }, listener);
                 await driver.appUserTaskDriver.refreshUsers();
                 AppUser admin = driver.appUserTaskDriver.findUserById("admin");

@@ -85,9 +85,20 @@ namespace evremex_csharp_driver_rest_listeners{
                         }
                     }
 
-                    // Only the first notification message is decoded; a body with none throws and
-                    // stops the loop.
-                    monitoringProcessInstanceProgressionEvent mpipe = XMLMarshaller.unmarshall<monitoringProcessInstanceProgressionEvent>(XMLMarshaller.unmarshall<Notify>(SOAPSender.ParseSoapMsgAndGetBody(requestBodyContent).OuterXml).NotificationMessage[0].Message.OuterXml);
+                    monitoringProcessInstanceProgressionEvent mpipe;
+                    try
+                    {
+                        // Only the first notification message is decoded.
+                        mpipe = XMLMarshaller.unmarshall<monitoringProcessInstanceProgressionEvent>(XMLMarshaller.unmarshall<Notify>(SOAPSender.ParseSoapMsgAndGetBody(requestBodyContent).OuterXml).NotificationMessage[0].Message.OuterXml);
+                    }
+                    catch (Exception)
+                    {
+                        // A body that holds no notification message is refused, and the loop goes
+                        // on.
+                        context.Response.StatusCode = 400;
+                        context.Response.Close();
+                        continue;
+                    }
 
                     this.onReceiveMonitoringProcessInstanceProgressionEvent(mpipe);
 
