@@ -19,8 +19,8 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// The library calls that no scenario makes, against the stand-in, and the clients of several users
-    /// at once, against a server of the test's own.
+    /// The library calls that no scenario makes, against the stand-in, and the clients of several
+    /// users at once, against a server of the test's own.
     /// </summary>
     [Collection("stand-in")]
     public class DriverTests

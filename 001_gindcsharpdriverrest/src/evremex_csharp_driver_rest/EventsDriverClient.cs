@@ -304,7 +304,7 @@ namespace evremex_csharp_driver_rest
             StringContent queryString = new StringContent(jsonevent.ToString(), Encoding.UTF8, "application/json");
 
             string sensorUrl = sensor.getSensorModel().externalUrl;
-            if (!sensorUrl.StartsWith("http://"))
+            if (!sensorUrl.StartsWith("http://") && !sensorUrl.StartsWith("https://"))
                 sensorUrl = "http://" + sensorUrl;
 
             try

@@ -161,9 +161,8 @@ namespace evremex_csharp_driver_rest
 
                 try
                 {
-                    // The collaboration name is appended to the query without encoding, so names
-                    // with reserved URL characters change the request.
-                    HttpResponseMessage response = await this.client.PostAsync(this.rioda_address + "/r-ioga/projects/loadProjectFromUsecase?collaborationName="+collaborationName, queryString);
+                    // The collaboration name is escaped, so reserved URL characters stay in the name.
+                    HttpResponseMessage response = await this.client.PostAsync(this.rioda_address + "/r-ioga/projects/loadProjectFromUsecase?collaborationName="+Uri.EscapeDataString(collaborationName), queryString);
 
                     string responseStr = await response.Content.ReadAsStringAsync();
 
@@ -234,7 +233,7 @@ namespace evremex_csharp_driver_rest
 
             try
             {
-                string requestUrl = this.rioda_address + "/r-ioga/projects/getProjectByNameInCollaboration?projectName=" + knowledgeSpaceName + "&collaborationName=" + collaborationName;
+                string requestUrl = this.rioda_address + "/r-ioga/projects/getProjectByNameInCollaboration?projectName=" + Uri.EscapeDataString(knowledgeSpaceName) + "&collaborationName=" + Uri.EscapeDataString(collaborationName);
 
                 HttpResponseMessage response = await this.client.GetAsync(requestUrl);
 
