@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Threading.Tasks;
 using fr_ixvitor_evremex_model;
 using evremex_csharp_driver_rest;
@@ -45,6 +46,13 @@ namespace tests
         {
             Exception refused = await Assert.ThrowsAsync<Exception>(() => new DetectDriverClient(NO_SERVER, user).detect(null, "instance"));
             Assert.Equal("None strategy defined", refused.Message);
+        }
+
+        [Fact]
+        public async Task PushWithNoServerFailsToItsCaller()
+        {
+            user.addUsecaseContext(new UsecaseContext("Aude Flooding", "Tests", NO_SERVER, null, new effectiveDomain { name = "flooding" }));
+            await Assert.ThrowsAsync<HttpRequestException>(() => new ModelsDriverClient(NO_SERVER, user).push(new genericModel()));
         }
 
         [Fact]

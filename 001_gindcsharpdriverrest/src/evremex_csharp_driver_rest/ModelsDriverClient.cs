@@ -127,7 +127,7 @@ namespace evremex_csharp_driver_rest
         /// Launch a synchronization process to save the model in the remote server.
         /// </summary>
         /// <param name="model"></param>
-        public async void push(genericModel model)
+        public async Task push(genericModel model)
         {
             synchronizeRequest syncReq = new synchronizeRequest();
             syncReq.extractionStatus = statusType.all;

@@ -163,7 +163,7 @@ namespace elvenex
                         {
                             // A failed update is only logged and does not count toward the
                             // three-task limit.
-                            adminUser.updateTask(task, StatusType1.COMPLETED);
+                            await adminUser.updateTask(task, StatusType1.COMPLETED);
                             System.Console.WriteLine("update task: " + task.getTask().name);
                             System.Console.WriteLine(taskN + " >=  " + maxTask);
                             taskN = taskN + 1;
@@ -182,9 +182,9 @@ namespace elvenex
                 System.Console.WriteLine("\tpush model");
                 // Pushing a new DRAFT Actuality node raises an add-node event, which makes the add
                 // listener run divergence detection on the running process.
-                driver.modelDriver.push(new genericModel { node = new node[] { new node { id = "node-" + Util.generateUUID(), status = new statusType[] { statusType.DRAFT }, type = new XmlQualifiedName("Actuality", "http://fr.ixvitor.evremex/collaborative-model"), property = new property[] { new property { name = "name", value = "Actuality_1" } } } } });
-                // The push is not awaited; this pause gives it time before the wait loop starts
-                // polling.
+                await driver.modelDriver.push(new genericModel { node = new node[] { new node { id = "node-" + Util.generateUUID(), status = new statusType[] { statusType.DRAFT }, type = new XmlQualifiedName("Actuality", "http://fr.ixvitor.evremex/collaborative-model"), property = new property[] { new property { name = "name", value = "Actuality_1" } } } } });
+                // This pause gives the add-node event that the push raised time to reach its
+                // listener before the wait loop starts polling.
                 System.Threading.Thread.Sleep(1000);
 
                 // Blocks the thread until a process response or a cancel event sets its flag; if

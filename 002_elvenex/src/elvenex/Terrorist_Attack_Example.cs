@@ -369,9 +369,8 @@ namespace elvenex
                     {
                         try
                         {
-                            // This call is not awaited, so only synchronous exceptions reach the
-                            // catch. Failures after the first await are not caught here.
-                            adminUser.updateTask(task, StatusType1.COMPLETED);
+                            // The update is awaited, so a failure on the server reaches the catch.
+                            await adminUser.updateTask(task, StatusType1.COMPLETED);
                             Console.WriteLine("update task: " + task.getTask().name);
                             Console.WriteLine(i + " >=  " + nbTask);
                             i++;
@@ -388,9 +387,8 @@ namespace elvenex
                 //**		EVREMEX FC CESS PUSH a new Actuality node
                 //**************************************************************************************************
                 Console.WriteLine("\tpush model");
-                // This push is not awaited, and each run adds an Actuality node with a fresh UUID
-                // id.
-                driver.modelDriver.push(new genericModel()
+                // Each run adds an Actuality node with a fresh UUID id.
+                await driver.modelDriver.push(new genericModel()
                 {
                     node = new node[] { new node() { id = "node-" + Util.generateUUID(), status = new statusType[1], type = new XmlQualifiedName("Actuality", "http://fr.ixvitor.evremex/collaborative-model"), property = new property[] { new property() { name = "name", value = "Actuality_1" } } } }
                 });

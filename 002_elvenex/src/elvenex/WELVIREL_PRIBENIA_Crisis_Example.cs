@@ -200,7 +200,7 @@ namespace elvenex
             Console.WriteLine("\n\nModel API:");
             Console.WriteLine("\tpush model");
             ModelsDriverClient modelDriver = driver.modelDriver;
-            modelDriver.push(new fr_ixvitor_evremex_model.genericModel
+            await modelDriver.push(new fr_ixvitor_evremex_model.genericModel
             {
                 node = new fr_ixvitor_evremex_model.node[]
                 {
@@ -335,7 +335,7 @@ namespace elvenex
                     {
                         if (task.status != fr_ixvitor_evremex_model.StatusType1.ONGOING)
                         {
-                            admin.updateTask(task, fr_ixvitor_evremex_model.StatusType1.ONGOING);
+                            await admin.updateTask(task, fr_ixvitor_evremex_model.StatusType1.ONGOING);
                         }
                     }
                     Thread.Sleep(500);
