@@ -271,8 +271,7 @@ namespace elvenex
             public override void onRemoveNodeEvent(removeNodeEvent response)
             {
                 Console.WriteLine("onRemoveNodeEvent received !!!");
-                // A removal is passed on as Action.ADD; detection treats ADD and REMOVE alike.
-                uc.detectCriticalDivergenceOnNodeAsync(response.node, Action.ADD, driver, this.processInstanceId);
+                uc.detectCriticalDivergenceOnNodeAsync(response.node, Action.REMOVE, driver, this.processInstanceId);
             }
 
             public void setProcessInstanceId(string processInstanceId)

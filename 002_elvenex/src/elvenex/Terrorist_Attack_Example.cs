@@ -65,8 +65,7 @@ namespace elvenex
             public override void onRemoveNodeEvent(removeNodeEvent response)
             {
                 Console.WriteLine("onRemoveNodeEvent received !!!");
-                // This passes Action.ADD even though the event is a node removal.
-                uc.detectCriticalDivergenceOnNodeAsync(response.node, Action.ADD, driver, processInstanceId);
+                uc.detectCriticalDivergenceOnNodeAsync(response.node, Action.REMOVE, driver, processInstanceId);
             }
 
             public void setProcessInstanceId(string processInstanceId)
@@ -267,9 +266,7 @@ namespace elvenex
 
             Console.WriteLine("\n\nProcess API:");
             node[] objectives = await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Objective", "http://fr.ixvitor.evremex/collaborative-model") });
-            // This dereferences objectives before the null check below, so a null result throws
-            // here.
-            Console.WriteLine("\tobjectives: " + objectives.Length);
+            Console.WriteLine("\tobjectives: " + (objectives != null ? objectives.Length : 0));
 
             if (objectives != null && objectives.Length > 0)
             {

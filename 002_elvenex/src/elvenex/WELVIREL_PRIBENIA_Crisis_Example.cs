@@ -171,9 +171,7 @@ namespace elvenex
             public override void onRemoveNodeEvent(removeNodeEvent response)
             {
                 Console.WriteLine("onRemoveNodeEvent received !!!");
-                // This reports the removed node with Action.ADD, the same action the add listener
-                // uses.
-                uc.detectCriticalDivergenceOnNodeAsync(response.node, IUCExample.Action.ADD, driver, processInstanceId);
+                uc.detectCriticalDivergenceOnNodeAsync(response.node, IUCExample.Action.REMOVE, driver, processInstanceId);
 
             }
 
@@ -274,10 +272,9 @@ namespace elvenex
 
             Console.WriteLine("\n\nProcess API:");
             fr_ixvitor_evremex_model.node[] objectives = await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Objective", "http://fr.ixvitor.evremex/collaborative-model") }, null, 0);
-            Console.WriteLine("\tobjectives: " + objectives.Length);
+            Console.WriteLine("\tobjectives: " + (objectives != null ? objectives.Length : 0));
             // Deduction, deployment and the run happen only when at least one Objective node
-            // exists. Otherwise the scenario skips straight to the final messages. Length is read
-            // before this null check, so a null array fails earlier.
+            // exists. Otherwise the scenario skips straight to the final messages.
             if ((objectives != null) && (objectives.Length > 0))
             {
                 Console.WriteLine("\tStart process deduction... ");
