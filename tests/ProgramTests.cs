@@ -41,8 +41,14 @@ namespace tests
         public async Task BadCommandLineIsRefused()
         {
             (int exitCode, string output) = await StandInFixture.RunProgram("local", "--host", "127.0.0.1", "welvirel_pribenia_crisis");
+            Assert.Equal(1, exitCode);
             Assert.Contains("Impossible to read command line !!!", output);
             Assert.DoesNotContain("Run example", output);
+
+            // A usecase name in another case matches no scenario.
+            (exitCode, output) = await StandInFixture.RunProgram("remote", "--dns", "http://127.0.0.1:" + standIn.Ports[0], "Aude_Flooding");
+            Assert.Equal(1, exitCode);
+            Assert.Contains("Impossible to read command line !!!", output);
         }
 
         [Fact]

@@ -23,8 +23,8 @@ namespace vellafen
         static async Task Main(string[] args)
         {
             // Each verb maps to an exit code. The three scenario verbs only store the chosen
-            // scenario and return 0, and the run happens after parsing. A parse error or help
-            // request returns 1.
+            // scenario and return 0, and the run happens after parsing. A parse error, a help
+            // request or a usecase name that matches no scenario returns 1.
             int result = Parser.Default.ParseArguments<InfoOptions, ExampleOptions, LocalOptions, RemoteOptions, ConfigFileOptions>(args)
               .MapResult(
                 (InfoOptions opts) => InfoAndReturnExitCode(opts),
@@ -33,11 +33,12 @@ namespace vellafen
                 (RemoteOptions opts) => SelectUsecaseAndReturnExitCodeAsync(opts),
                 (ConfigFileOptions opts) => SelectUsecaseAndReturnExitCodeAsync(opts),
                 errs => 1);
-            // A result of 1 only comes from the error branch, because every handler shown returns
-            // 0. If a handler ever returns 1, that case would print this message too.
+            // A result of 1 comes from the error branch or from a usecase name that matches no
+            // scenario; it is the process's exit code.
             if (result == 1)
             {
                 Console.WriteLine("Impossible to read command line !!!");
+                Environment.ExitCode = result;
                 return;
             }
 
@@ -149,11 +150,18 @@ namespace vellafen
 
         /// <summary>
         /// Despite the name, this is synchronous. It only records the scenario, so that Main can
-        /// await the run after parsing.
+        /// await the run after parsing; a scenario that can't be made from the options returns 1.
         /// </summary>
         static int SelectUsecaseAndReturnExitCodeAsync(IOptions opts)
         {
-            selectedUsecase = createUsecase(opts);
+            try
+            {
+                selectedUsecase = createUsecase(opts);
+            }
+            catch (Exception)
+            {
+                return 1;
+            }
             return 0;
         }
 
@@ -161,7 +169,7 @@ namespace vellafen
         {
             // An unknown name throws ArgumentException here, before the switch is reached. A
             // numeric string that Enum.Parse accepts but that matches no member falls through to
-            // the exception below.
+            // the exception below. The caller reports both as a bad command line.
             object o = Enum.Parse(typeof(Usecase), opts.Usecase);
             if (o is Usecase)
             {
