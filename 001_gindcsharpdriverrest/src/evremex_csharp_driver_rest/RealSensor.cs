@@ -55,9 +55,9 @@ namespace evremex_csharp_driver_rest
             return sensorModel;
         }
 
-        public void setSensorModel(sensorModel agentHandler)
+        public void setSensorModel(sensorModel sensorModel)
         {
-            this.sensorModel = agentHandler;
+            this.sensorModel = sensorModel;
         }
     }
 }

@@ -96,8 +96,8 @@ namespace elvenex
                 // The deduced model is expected to contain at least one Process node; the first
                 // one is the one deployed.
                 node processNode = processes[0];
-                node[] tasksS = GenericModelUtil.getNodesByType(new XmlQualifiedName("Task", "http://fr.ixvitor.evremex/collaborative-model"), processModel);
-                foreach (node task in tasksS)
+                node[] taskNodes = GenericModelUtil.getNodesByType(new XmlQualifiedName("Task", "http://fr.ixvitor.evremex/collaborative-model"), processModel);
+                foreach (node task in taskNodes)
                 {
                     // For each task, the first Created_By broken edge carries a 'satisfies'
                     // property holding a JSON array of property lists; tasks without it keep their
@@ -128,8 +128,8 @@ namespace elvenex
                         }
                     }
                 }
-                DeployResult deployedArchId = await driver.processDriver.deploy(processNode);
-                RunProcessRequest runReq = new RunProcessRequest() { sampledProcess = new sampledProcess() { id = processNode.id, name = PropertyUtil.findPropertyByName("name", processNode.property, false).value }, endpointAddress = deployedArchId.endpointAddress, requestHeaderContext = new RequestHeaderContext() };
+                DeployResult deployResult = await driver.processDriver.deploy(processNode);
+                RunProcessRequest runReq = new RunProcessRequest() { sampledProcess = new sampledProcess() { id = processNode.id, name = PropertyUtil.findPropertyByName("name", processNode.property, false).value }, endpointAddress = deployResult.endpointAddress, requestHeaderContext = new RequestHeaderContext() };
                 System.Console.WriteLine("\tprocess surpervised");
                 string processInstanceId = await driver.processDriver.runASync(runReq);
                 // The instance id is passed to the node listeners only now; events that arrive
@@ -145,8 +145,8 @@ namespace elvenex
                 await driver.processDriver.subscribeExchangesByInstance(processInstanceId, myMonitoringWSockFunction);
                 Console.WriteLine("\tsubscription achieved");
 
-                exchange[] exchangesT = await driver.processDriver.exchangesByInstance(processInstanceId);
-                Console.WriteLine("\texisting exchanges: " + exchangesT.Length);
+                exchange[] exchanges = await driver.processDriver.exchangesByInstance(processInstanceId);
+                Console.WriteLine("\texisting exchanges: " + exchanges.Length);
 
                 tasks = await adminUser.refreshTodoList();
                 System.Console.WriteLine("\tnumber of tasks: " + tasks.Count);

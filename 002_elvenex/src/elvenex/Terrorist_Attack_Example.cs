@@ -290,9 +290,9 @@ namespace elvenex
                 node processNode = deductionProcesses[0];
 
                 //affect estimated position
-                node[] tasks_p = GenericModelUtil.getNodesByType(new XmlQualifiedName("Task", "http://fr.ixvitor.evremex/collaborative-model"), deductionResultModel);
+                node[] taskNodes = GenericModelUtil.getNodesByType(new XmlQualifiedName("Task", "http://fr.ixvitor.evremex/collaborative-model"), deductionResultModel);
                 Thread.Sleep(1000);
-                foreach (node task in tasks_p)
+                foreach (node task in taskNodes)
                 {
                     nodeBrokenEdge[] createdByEdgesOfTask = GenericModelUtil.getBrokenEdgesByType(new XmlQualifiedName("Created_By", "http://fr.ixvitor.evremex/collaborative-model"), task);
                     // Each task gets the geolocation of the actuality or potentiality that its
