@@ -13,10 +13,10 @@ namespace evremex_csharp_driver_rest_listeners
             // The message content holds getResult, whose jsonResult is itself a JSON string that
             // must be parsed again.
             JObject getResultRcvd = JObject.Parse(JSONMarshaller.unmarshall<fr_ixvitor_evremex_websocket.getResult>(JObject.Parse(message.content)["getResult"].ToString()).jsonResult);
-            monitoringProcessInstanceProgressionEvent mpipe = JSONMarshaller.unmarshall<monitoringProcessInstanceProgressionEvent>(JObject.Parse(((JObject)getResultRcvd["event"]).ToString()).ToString());
+            monitoringProcessInstanceProgressionEvent mpipe = JSONMarshaller.unmarshall<monitoringProcessInstanceProgressionEvent>(getResultRcvd["event"].ToString());
             // The progression is read separately from the event under the MethodNamePath key and
             // overwrites the one from the first unmarshal.
-            monitoringInstanceProgression mip = JSONMarshaller.unmarshall<monitoringInstanceProgression>(JObject.Parse(getResultRcvd["event"].ToString())[this.MethodNamePath].ToString());
+            monitoringInstanceProgression mip = JSONMarshaller.unmarshall<monitoringInstanceProgression>(getResultRcvd["event"][this.MethodNamePath].ToString());
             mpipe.monitoringInstanceProgression = mip;
             this.onReceiveMonitoringProcessInstanceProgressionEvent(mpipe);
         }

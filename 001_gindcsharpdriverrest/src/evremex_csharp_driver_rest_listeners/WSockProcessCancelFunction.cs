@@ -14,7 +14,7 @@ namespace evremex_csharp_driver_rest_listeners
         public override void Run(fr_ixvitor_evremex_websocket.message message)
         {
             // Same double-encoded getResult layout; the cancel object sits at event.cancel.
-            fr_ixvitor_evremex_model.cancel cancel = JSONMarshaller.unmarshall<fr_ixvitor_evremex_model.cancel>(JObject.Parse(((JObject)JObject.Parse(JSONMarshaller.unmarshall<fr_ixvitor_evremex_websocket.getResult>(JObject.Parse(message.content)["getResult"].ToString()).jsonResult)["event"]).ToString())["cancel"].ToString());
+            fr_ixvitor_evremex_model.cancel cancel = JSONMarshaller.unmarshall<fr_ixvitor_evremex_model.cancel>(JObject.Parse(JSONMarshaller.unmarshall<fr_ixvitor_evremex_websocket.getResult>(JObject.Parse(message.content)["getResult"].ToString()).jsonResult)["event"]["cancel"].ToString());
             onCancel(cancel);
         }
     }

@@ -87,9 +87,8 @@ namespace elvenex
                 Console.WriteLine("\tStart process deduction... ");
                 deductionReport[] deductionReports = await driver.processDriver.deduce(new SatisfactionStrategy(objectives));
                 Console.WriteLine("\tprocess deduction achieved");
-                // Only the first deduction report is used, and its Item is cast to
-                // deductionResult, so an empty report array or another report kind throws here.
-                deductionResult deductionResult = (deductionResult)deductionReports[0].Item;
+                // Only the first deduction report is used, so an empty report array throws here.
+                deductionResult deductionResult = deductionReports[0].Item;
                 Console.WriteLine("\tDeploy process... ");
                 genericModel processModel = deductionResult.genericModel;
                 node[] processes = GenericModelUtil.getNodesByType(new XmlQualifiedName("Process", "http://fr.ixvitor.evremex/collaborative-model"), processModel);

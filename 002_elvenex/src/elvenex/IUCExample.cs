@@ -120,9 +120,8 @@ namespace elvenex
                     Console.WriteLine("detection achieved !!!");
                     if (response.detectionReports != null && response.detectionReports.Length > 0)
                     {
-                        // Only the first detection report is read, cast to the analytic report
-                        // type.
-                        AnalyticDetectionReportType report = (AnalyticDetectionReportType)response.detectionReports[0].Item;
+                        // Only the first detection report is read.
+                        AnalyticDetectionReportType report = response.detectionReports[0].Item;
                         Console.WriteLine("divergenceIndice = " + report.divergenceIndice);
                         // A divergence index below 1 is taken as the process having drifted from
                         // the situation, so the instance is cancelled, which the cancel listener

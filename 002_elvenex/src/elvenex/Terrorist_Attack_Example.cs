@@ -283,7 +283,7 @@ namespace elvenex
                 Console.WriteLine("\tprocess deduction achieved");
                 // Only the first report and the first Process node are used. An empty result
                 // throws IndexOutOfRangeException.
-                deductionResult deductionResult = (deductionResult)deductionReports[0].Item;
+                deductionResult deductionResult = deductionReports[0].Item;
                 Console.WriteLine("\tDeploy process... ");
                 genericModel deductionResultModel = deductionResult.genericModel;
                 node[] deductionProcesses = GenericModelUtil.getNodesByType(new XmlQualifiedName("Process", "http://fr.ixvitor.evremex/collaborative-model"), deductionResultModel);
@@ -391,7 +391,7 @@ namespace elvenex
                 });
                 // This loop has no timeout. It ends only when a process response or cancel arrives
                 // on the admin user's socket. Each pass waits 15 s and then queries the exchanges.
-                while (!((MyProcessResponseWSockFunction)myProcessResponseWSockFunction).ProcessEnded && !((MyProcessCancelWSockFunction)myProcessCancelWSockFunction).ProcessCancel)
+                while (!myProcessResponseWSockFunction.ProcessEnded && !myProcessCancelWSockFunction.ProcessCancel)
                 {
                     Console.WriteLine("Wait detection achieved !!!");
                     Console.WriteLine("Wait 15000 !!!");

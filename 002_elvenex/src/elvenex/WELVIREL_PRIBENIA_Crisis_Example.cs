@@ -282,7 +282,7 @@ namespace elvenex
                 Console.WriteLine("\tprocess deduction achieved");
                 // Only the first deduction report and the first Process node in its model are
                 // used. An empty result makes the indexing throw.
-                fr_ixvitor_evremex_model.deductionResult deductionResult = ((fr_ixvitor_evremex_model.deductionResult)results[0].Item);
+                fr_ixvitor_evremex_model.deductionResult deductionResult = results[0].Item;
                 Console.WriteLine("\tDeploy process... ");
                 fr_ixvitor_evremex_model.genericModel genericModel = deductionResult.genericModel;
                 fr_ixvitor_evremex_model.node[] processes = GenericModelUtil.getNodesByType(new XmlQualifiedName("Process", "http://fr.ixvitor.evremex/collaborative-model"), genericModel);
