@@ -69,7 +69,7 @@ namespace evremex_csharp_driver_rest
             detect.currentKnowledgeSpaceName = user.getUsecaseContext().getKnowledgeSpaceName();
             detect.detectionGeneratorInstance = detectionGeneratorInstance;
 
-            detect.inputData = concretStrategy.getData() != null ? concretStrategy.getData() : null;
+            detect.inputData = concretStrategy.getData();
             // Comparison models are always sent as null from this client.
             detect.modelsComparison = null;
             detect.processInstanceId = processInstanceId;

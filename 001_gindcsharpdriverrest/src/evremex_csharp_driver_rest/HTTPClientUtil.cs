@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 
 namespace evremex_csharp_driver_rest
 {
@@ -15,8 +16,8 @@ namespace evremex_csharp_driver_rest
         public static void setHTTPHeader(HttpClient client, SystemUser user) {
             // Timeout can only be changed before the first request, so it is only assigned when it
             // differs.
-            if (client.Timeout != TimeSpan.FromMilliseconds(-1)) {
-                client.Timeout = TimeSpan.FromMilliseconds(-1);
+            if (client.Timeout != Timeout.InfiniteTimeSpan) {
+                client.Timeout = Timeout.InfiniteTimeSpan;
             }
 
             client.DefaultRequestHeaders.Accept.Clear();

@@ -194,9 +194,7 @@ namespace evremex_csharp_driver_rest
         /// </summary>
         public async Task<bool> isAlreadyLoadedUsecase(completeUsecaseDefinition ucDef, string collaborationName)
         {
-            var fullName = ucDef.name;
-
-            if (await getProjectByNameInCollaboration(fullName, collaborationName) != null)
+            if (await getProjectByNameInCollaboration(ucDef.name, collaborationName) != null)
             {
                 Logger.Debug("Usecase already loaded: " + ucDef.name);
                 return true;

@@ -44,7 +44,6 @@ namespace evremex_csharp_driver_rest_listeners{
             {
                 throw new InvalidOperationException("Server is currently running.");
             }
-            listener.Prefixes.Clear();
 			String uri = "http://*:" + port + "/" + serviceName + "/";
             listener.Prefixes.Clear();
             listener.Prefixes.Add(uri);

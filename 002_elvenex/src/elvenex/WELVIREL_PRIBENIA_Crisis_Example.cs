@@ -197,8 +197,7 @@ namespace elvenex
             Console.WriteLine("\tusecase loaded");
             Console.WriteLine("\n\nModel API:");
             Console.WriteLine("\tpush model");
-            ModelsDriverClient modelDriver = driver.modelDriver;
-            await modelDriver.push(new fr_ixvitor_evremex_model.genericModel
+            await driver.modelDriver.push(new fr_ixvitor_evremex_model.genericModel
             {
                 node = new fr_ixvitor_evremex_model.node[]
                 {
@@ -220,7 +219,7 @@ namespace elvenex
             Console.WriteLine("\ttest query");
             // The result of this query is not kept. The Cypher query below counts nodes of the
             // same Potential type.
-            await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Potential", "http://fr.ixvitor.evremex/collaborative-model") }, null, 0);
+            await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Potential", "http://fr.ixvitor.evremex/collaborative-model") }, null, statusType.all);
             fr_ixvitor_evremex_model.genericModel newGenericModel = await driver.modelDriver.query("match (n:instance:`{http://fr.ixvitor.evremex/collaborative-model}Potential`) return n");
             // The query may return null node or edge arrays, which are counted as zero.
             Console.WriteLine("\t=> nodes: " + (newGenericModel.node == null ? 0 : newGenericModel.node.Length) + " -  edges: " + (newGenericModel.edge == null ? 0 : newGenericModel.edge.Length));
@@ -271,7 +270,7 @@ namespace elvenex
             Console.WriteLine("\tnumber of tasks: " + adminTasks.Count);
 
             Console.WriteLine("\n\nProcess API:");
-            fr_ixvitor_evremex_model.node[] objectives = await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Objective", "http://fr.ixvitor.evremex/collaborative-model") }, null, 0);
+            fr_ixvitor_evremex_model.node[] objectives = await driver.modelDriver.getNodesByTypesAndOrProperties(new XmlQualifiedName[] { new XmlQualifiedName("Objective", "http://fr.ixvitor.evremex/collaborative-model") }, null, statusType.all);
             Console.WriteLine("\tobjectives: " + (objectives != null ? objectives.Length : 0));
             // Deduction, deployment and the run happen only when at least one Objective node
             // exists. Otherwise the scenario skips straight to the final messages.
